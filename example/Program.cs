@@ -2,7 +2,6 @@
 // cheat note on the board, printing what the game would show.
 // Usage: dotnet run --project example -- <job type> [intro block...]
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using SoDNoMoreSidejobHassle;
@@ -10,19 +9,12 @@ using TMPro;
 using UnityEngine;
 using static SideMissionIntroPreset;
 
-var jobTypes = new Dictionary<string, Func<SideJob>>
-{
-    ["Affair"] = () => new SideJobAffair(), ["MissingPerson"] = () => new SideJobMissingPerson(),
-    ["Revenge"] = () => new SideJobRevenge(), ["Sabotage"] = () => new SideJobSabotage(),
-    ["StealBriefcase"] = () => new SideJobStealBriefcase(), ["StolenItem"] = () => new SideJobStolenItem(),
-    ["Other"] = () => new SideJob(), ["Murder"] = null,
-};
+string[] jobTypes = { "Affair", "MissingPerson", "Revenge", "Sabotage", "StealBriefcase", "StolenItem", "Other", "Murder" };
 var blockNames = Enum.GetNames<SideMissionElementType>();
-var unknown = args.Length == 0 ? "no job type" : string.Join(", ", args.Skip(1).Where(a => !blockNames.Contains(a))
-    .Prepend(jobTypes.ContainsKey(args[0]) ? null : args[0]).Where(a => a != null));
-if (unknown != "")
+var unknown = args.Take(1).Except(jobTypes).Concat(args.Skip(1).Except(blockNames));
+if (args.Length == 0 || unknown.Any())
 {
-    Console.WriteLine("Unknown: " + unknown + "\nJob types: " + string.Join(", ", jobTypes.Keys) + "\nIntro blocks: " + string.Join(", ", blockNames));
+    Console.WriteLine("Unknown: " + string.Join(", ", unknown) + "\nJob types: " + string.Join(", ", jobTypes) + "\nIntro blocks: " + string.Join(", ", blockNames));
     return 1;
 }
 
@@ -39,34 +31,28 @@ if (args[0] != "Murder")
 {
     var target = Person("Ada Finch", "12 Elm Street", "Clerk", "Harbour Office");
     var client = Person("Ben Cole", "4 Dock Road", "Porter", "Central Station");
-    job = jobTypes[args[0]]();
+    job = (SideJob)Activator.CreateInstance(args[0] == "Other" ? typeof(SideJob) : typeof(SideJob).Assembly.GetType("SideJob" + args[0]));
     job.preset = new JobPreset { name = args[0] };
     var intro = new SideMissionIntroPreset { name = args[0] + "Intro" };
     intro.blocks.AddRange(args.Skip(1).Select(a => new Block { elementType = Enum.Parse<SideMissionElementType>(a) }));
     job.chosenIntro = new SideMissionIntro { preset = intro };
-    job.poster = client;
-    job.purp = target;
-    job.reward = 500;
+    (job.poster, job.purp, job.reward) = (client, target, 500);
     job.leadPool.AddRange(Enum.GetValues<JobPreset.LeadEvidence>());
-    job.jobInfo.AddRange(new[] { Note("Job details: find Ada Finch"), Note("Dump clues: a torn ticket"), Note("Hand-in call: 555-0199") });
+    job.jobInfo.AddRange(new[] { Note("Job details"), Note("Dump clues"), Note("Hand-in call") });
     if (job is SideJobStealBriefcase)
         job.activeJobItems.Add(new Interactable { name = "Briefcase", location = target.job.workplace });
     if (job is SideJobStolenItem stolen)
     {
-        stolen.stolenItem = new Interactable { name = "Gold watch", location = target.home };
-        stolen.theftRoom = "Bedroom";
-        stolen.theftTime = 22.5f;
+        (stolen.stolenItem, stolen.theftRoom, stolen.theftTime) = (new Interactable { name = "Gold watch", location = target.home }, "Bedroom", 22.5f);
         job.activeJobItems.Add(stolen.stolenItem);
     }
     job.PickPoolLead();
     Console.WriteLine("== Posted " + args[0] + " job, leads: " + string.Join(", ", job.appliedLeads));
 
     var window = new GameObject { name = "Posting" };
-    var tab = new GameObject { name = "Details" };
-    window.children.Add(tab);
-    var details = tab.AddComponent<ObjectivesContentController>();
+    var details = window.AddComponent<ObjectivesContentController>();
     details.job = job;
-    details.detailsText = tab.AddComponent<TextMeshProUGUI>();
+    details.detailsText = window.AddComponent<TextMeshProUGUI>();
     window.AddComponent<InfoWindow>().Setup(Note("Job posting"));
     Console.WriteLine("Posting window, Details:\n" + details.detailsText.text);
 
@@ -74,14 +60,11 @@ if (args[0] != "Murder")
     Console.WriteLine("== Accepted. Items in the world: " + string.Join(", ", job.activeJobItems.Select(i => i.name + " at " + i.location?.name)));
     var calls = TelephoneController.Instance.activeCalls;
     TelephoneController.Instance.CreateNewCall(5550100, 5550142, client, null, job);
-    Console.WriteLine("Intro call by number: " + (calls.Remove(job) ? "placed" : "not placed"));
-    TelephoneController.Instance.CreateNewCall(new Telephone { number = 5550100 }, new Telephone { number = 5550142 }, client, null, job);
-    Console.WriteLine("Intro call by telephone: " + (calls.Remove(job) ? "placed" : "not placed"));
+    TelephoneController.Instance.CreateNewCall(new Telephone(), new Telephone(), client, null, job);
+    Console.WriteLine("Intro call rung by number and by telephone: " + calls.Count + " of 2 placed");
     job.TriggerFail("missed the timed intro step");
     Console.WriteLine("Timed fail: " + (job.failed ? "job failed" : "ignored"));
 
-    var meetups = new[] { SideMissionElementType.SideMissionInitialNpcMeeting, SideMissionElementType.SideMissionSitDownMeeting,
-        SideMissionElementType.DDSMeetNpcInBar, SideMissionElementType.DDSSalarymanMeetup };
     for (var stage = 0; ; job.introStage = ++stage)
     {
         Frames(0.1f);
@@ -89,7 +72,8 @@ if (args[0] != "Murder")
         if (job.infoAcquired) break;
         var block = intro.blocks[stage].elementType;
         Console.WriteLine("Player finishes: " + block);
-        if (meetups.Contains(block)) DialogController.Instance.AcquireJobInfo(job);
+        // At a meet-up (every such block has "Meet" in its name), the client tells the job.
+        if (block.ToString().Contains("Meet")) DialogController.Instance.AcquireJobInfo(job);
     }
     Frames(1.5f);
     Console.WriteLine("Job info acquired. Board:");
@@ -117,11 +101,9 @@ else
 var note = new EvidenceStickyNote { notes = { ["text"] = "my note" } };
 var card = board.PinToCasePanel(board.activeCase, note);
 var noteWindow = new GameObject { name = "Note" };
-var noteBody = new GameObject { name = "Sticky" };
-noteWindow.children.Add(noteBody);
-var sticky = noteBody.AddComponent<StickyNoteController>();
-sticky.input = noteBody.AddComponent<TMP_InputField>();
-sticky.input.textComponent = noteBody.AddComponent<TextMeshProUGUI>();
+var sticky = noteWindow.AddComponent<StickyNoteController>();
+sticky.input = noteWindow.AddComponent<TMP_InputField>();
+sticky.input.textComponent = noteWindow.AddComponent<TextMeshProUGUI>();
 noteWindow.AddComponent<InfoWindow>().Setup(note);
 sticky.input.isFocused = true;
 Frames(1f);

@@ -14,7 +14,6 @@ namespace BepInEx
     {
         public string GUID { get; } = guid;
         public string Name { get; } = name;
-        public string Version { get; } = version;
     }
 }
 
@@ -33,7 +32,6 @@ namespace BepInEx.Logging
     {
         void Write(string level, object data) => Console.WriteLine("[" + level + ":" + sourceName + "] " + data);
         public void LogInfo(object data) => Write("Info   ", data);
-        public void LogWarning(object data) => Write("Warning", data);
         public void LogError(object data) => Write("Error  ", data);
     }
 }

@@ -83,41 +83,17 @@ public class SideJobRevenge : SideJob { }
 public class SideJobSabotage : SideJob { }
 public class SideJobStealBriefcase : SideJob { }
 
-public class SideJobStolenItem : SideJob
-{
-    public Interactable stolenItem;
-    public string theftRoom;
-    public float theftTime;
-}
+public class SideJobStolenItem : SideJob { public Interactable stolenItem; public string theftRoom; public float theftTime; }
 
-public class Human : Il2CppObjectBase
-{
-    public string citizenName;
-    public NewAddress home;
-    public Occupation job;
-    public Evidence evidenceEntry;
-}
+public class Human : Il2CppObjectBase { public string citizenName; public NewAddress home; public Occupation job; public Evidence evidenceEntry; }
 
-public class Occupation : Il2CppObjectBase
-{
-    public string title;
-    public NewAddress workplace;
-}
+public class Occupation : Il2CppObjectBase { public string title; public NewAddress workplace; }
 
-public class NewAddress : Il2CppObjectBase
-{
-    public string name;
-    public Evidence evidenceEntry;
-}
+public class NewAddress : Il2CppObjectBase { public string name; public Evidence evidenceEntry; }
 
 public class InteractablePreset : Il2CppObjectBase { public string name; }
 
-public class Interactable : Il2CppObjectBase
-{
-    public string name;
-    public InteractablePreset preset;
-    public NewAddress location;
-}
+public class Interactable : Il2CppObjectBase { public string name; public InteractablePreset preset; public NewAddress location; }
 
 public class InteractableCreator : Il2CppObjectBase
 {
@@ -165,11 +141,7 @@ public class InterfaceControls : Il2CppObjectBase
     public enum EvidenceColours { red, blue, yellow, green, purple, white, black }
 }
 
-public class PinnedItemController : MonoBehaviour
-{
-    public Evidence evidence;
-    public InterfaceControls.EvidenceColours colour;
-}
+public class PinnedItemController : MonoBehaviour { public Evidence evidence; public InterfaceControls.EvidenceColours colour; }
 
 public class CasePanelController : Il2CppObjectBase
 {
@@ -200,11 +172,7 @@ public class CasePanelController : Il2CppObjectBase
     }
 }
 
-public class StickyNoteController : MonoBehaviour
-{
-    public TMP_InputField input;
-    public Evidence evidence;
-}
+public class StickyNoteController : MonoBehaviour { public TMP_InputField input; public Evidence evidence; }
 
 public class ObjectivesContentController : MonoBehaviour
 {
@@ -247,12 +215,7 @@ public class SessionData : MonoBehaviour
     void Update() { }
 }
 
-public class Murder : Il2CppObjectBase
-{
-    public Human victim;
-    public InteractablePreset weapon;
-    public NewAddress location, meetingPlace;
-}
+public class Murder : Il2CppObjectBase { public Human victim; public InteractablePreset weapon; public NewAddress location, meetingPlace; }
 
 public class MurderController : Il2CppObjectBase
 {
@@ -270,7 +233,7 @@ public class DialogController : Il2CppObjectBase
     public void AcquireJobInfo(SideJob job) { }
 }
 
-public class Telephone : Il2CppObjectBase { public int number; }
+public class Telephone : Il2CppObjectBase { }
 
 public class TelephoneController : Il2CppObjectBase
 {
