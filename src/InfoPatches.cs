@@ -49,8 +49,7 @@ internal static class RevengeHomeFix
     {
         try
         {
-            if (__instance.TryCast<SideJobRevenge>() == null || !Plugin.HasMeetIntro(__instance)
-                || !Plugin.ShouldSkipBlock(__instance, SideMissionElementType.SideMissionInitialNpcMeeting)) return;
+            if (__instance.TryCast<SideJobRevenge>() == null || !TriggerFailPatch.MeetDropped(__instance)) return;
             CasePanelController.Instance.PinToCasePanel(__instance.thisCase, __instance.purp.home.evidenceEntry);
         }
         catch (Exception e) { Plugin.L.LogError("[HASSLE] RevengeHomeFix failed: " + e); }

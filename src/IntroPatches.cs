@@ -49,13 +49,15 @@ internal static class ObjectiveLoopPatch
 [HarmonyPatch(typeof(TelephoneController), "CreateNewCall", typeof(int), typeof(int), typeof(Human), typeof(Human), typeof(SideJob))]
 internal static class CreateCallIntPatch
 {
+    // Every phone block kind is dropped under the same rule, so one stands for all.
+    internal static bool PhoneDropped(SideJob job)
+    {
+        return Plugin.HasPhoneIntro(job) && Plugin.ShouldSkipBlock(job, SideMissionElementType.DDSPhoneCallTriggeredByPlayer);
+    }
+
     internal static bool Prefix(SideJob job)
     {
-        try
-        {
-            return job == null || job.infoAcquired || !Plugin.HasPhoneIntro(job)
-                || !Plugin.ShouldSkipBlock(job, SideMissionElementType.DDSPhoneCallTriggeredByPlayer);
-        }
+        try { return job == null || job.infoAcquired || !PhoneDropped(job); }
         catch (Exception e)
         {
             Plugin.L.LogError("[HASSLE] CreateNewCall patch failed: " + e);
@@ -74,13 +76,18 @@ internal static class CreateCallPhonePatch
 [HarmonyPatch(typeof(SideJob), "TriggerFail")]
 internal static class TriggerFailPatch
 {
+    // As with the phone, every meet-up kind that HasMeetIntro counts is dropped under one rule.
+    internal static bool MeetDropped(SideJob job)
+    {
+        return Plugin.HasMeetIntro(job) && Plugin.ShouldSkipBlock(job, SideMissionElementType.SideMissionInitialNpcMeeting);
+    }
+
     static bool Prefix(SideJob __instance, string reason)
     {
         try
         {
             if (__instance.infoAcquired) return true;
-            var dropped = Plugin.HasPhoneIntro(__instance) && Plugin.ShouldSkipBlock(__instance, SideMissionElementType.DDSPhoneCallTriggeredByPlayer)
-                || Plugin.HasMeetIntro(__instance) && Plugin.ShouldSkipBlock(__instance, SideMissionElementType.SideMissionInitialNpcMeeting);
+            var dropped = CreateCallIntPatch.PhoneDropped(__instance) || MeetDropped(__instance);
             if (dropped) Plugin.L.LogInfo("[HASSLE] fail ignored, its intro step was skipped: " + reason);
             return !dropped;
         }
