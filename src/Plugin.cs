@@ -11,12 +11,11 @@ using UnityEngine;
 
 namespace SoDNoMoreSidejobHassle;
 
-[BepInPlugin("alnotra.sod.nomoresidejobhassle", "SoD No More Sidejob Hassle", "1.4.4")]
+[BepInPlugin(GUID, "SoD No More Sidejob Hassle", VER)]
 public class Plugin : BasePlugin
 {
     /// <summary>
-    /// Must stay equal to the id in BepInPlugin. The note font hooks name their Harmony instance
-    /// GUID + ".clearnotes".
+    /// The note font hooks name their Harmony instance GUID + ".clearnotes".
     /// </summary>
     public const string GUID = "alnotra.sod.nomoresidejobhassle";
     public const string VER = "1.4.4";
