@@ -101,8 +101,8 @@ public class Plugin : BasePlugin
         })
             Harmony.CreateAndPatchAll(t);
         // A null id gives each call its own auto-named Harmony instance.
-        HarmonyLib.Harmony.CreateAndPatchAll(typeof(AnswerPayGuard), null);
-        HarmonyLib.Harmony.CreateAndPatchAll(typeof(AnswerRecolour), null);
+        Harmony.CreateAndPatchAll(typeof(AnswerPayGuard), null);
+        Harmony.CreateAndPatchAll(typeof(AnswerRecolour), null);
         CheatMurders = Config.Bind("Cheat", "RevealMurderSolution", true, "On: the cheat bind on a murder case board (murders, kidnappings, sniper killings) writes the killer, their home and work, each victim, weapon, crime scene and ransom or meeting places. Off: murder cases get nothing.");
         StolenItemNote = Config.Bind("Notes", "StolenItemNote", true, "On: after the client of a stolen item job tells you what happened, a note with the item, the room and the time of the theft is put on that case board. Off: no note.");
         // Cheat notes come out in the game's clear document font instead of handwriting
@@ -118,9 +118,9 @@ public class Plugin : BasePlugin
             return t.StartsWith("Cheat:") || t.StartsWith("Stolen:");
         };
         // Instance id is "alnotra.sod.nomoresidejobhassle.clearnotes".
-        HarmonyLib.Harmony.CreateAndPatchAll(typeof(ClearNotesHooks), GUID + ".clearnotes");
-        HarmonyLib.Harmony.CreateAndPatchAll(typeof(ResolveHudPatch), null);
-        HarmonyLib.Harmony.CreateAndPatchAll(typeof(SetActiveCaseHudPatch), null);
+        Harmony.CreateAndPatchAll(typeof(ClearNotesHooks), GUID + ".clearnotes");
+        Harmony.CreateAndPatchAll(typeof(ResolveHudPatch), null);
+        Harmony.CreateAndPatchAll(typeof(SetActiveCaseHudPatch), null);
 
         // Added after every config entry above is bound.
         AddComponent<CheatNoteBehaviour>();
